@@ -1,0 +1,388 @@
+namespace _4gCellularControl.Views
+{
+    using Common;
+    using System;
+    using System.Text;
+    using System.Threading;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Media.Imaging;
+    using System.Windows.Threading;
+    using _4gCellularControl.CellularCtrl;
+
+    public partial class MainView_reduce : Window
+    {
+        Window MainViewExpand;
+        int timerCounter = 0;
+        DispatcherTimer timerReduce;
+        public MainView_reduce()
+        {
+            InitializeComponent();
+
+            timerReduce = new DispatcherTimer(DispatcherPriority.Normal, Dispatcher)
+            {
+                Interval = TimeSpan.FromSeconds(1)
+            };
+            timerReduce.Tick += new EventHandler(TimerReduce_Tick);
+
+            MainViewExpand = new MainView_expand();
+        }
+
+        private void Window_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            DragMove();
+        }        
+        private async void Window_ContentRendered(object sender, EventArgs e)
+        {
+            // CommonStatus initialization
+            CommonStatus.OperationTriggered = false;
+            CommonStatus.SignalQuality = 99;
+            UpdateSignalLevel(CommonStatus.SignalQuality);
+            SetConnectSwitch(false);
+            ConnectCheckBox.IsEnabled = true;
+            CommonStatus.OperationTriggered = true;
+            
+            // Start update connection status timer
+            timerReduce.Start();
+        }
+        private async void ConnectCheckBox_Checked(object sender, RoutedEventArgs e)
+        {
+            // OperationTriggered is the re-entrancy guard: it is false while code sets IsChecked
+            // itself, so programmatic changes to the box do not start a connect or disconnect.
+            if (CommonStatus.OperationTriggered == true)
+            {
+                CommonStatus.ConnectSwitchStatus = true;
+                // Cleared before the background work and set again only after it finishes, so
+                // further clicks during the reconnect are ignored.
+                CommonStatus.OperationTriggered = false;
+
+                await System.Threading.Tasks.Task.Run(() =>
+                {
+                    if (CommonStatus.NetworkType != DevNwType.e3G_ONLY)
+                    {
+                        // The serial port is closed and reopened after a 4G connect, and the PIN
+                        // is entered again on the new handle when it was accepted before.
+                        NativeMethods.Connect4g(CommonStatus.H4gModuleHandle);
+                        NativeMethods.SaveConfig(CommonStatus.H4gModuleHandle);
+                        NativeMethods.Close4gSerial(CommonStatus.H4gModuleHandle);
+
+                        // The handle is marked invalid before Close, so the timer tick sees
+                        // IsInvalid and shows the waiting state instead of querying a dead port.
+                        CommonStatus.H4gModuleHandle.SetHandleAsInvalid();
+                        CommonStatus.H4gModuleHandle.Close();
+
+                        // The 5 second wait gives the module time to enumerate again on USB before
+                        // it is reopened by device ID.
+                        Thread.Sleep(5000);
+                        CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
+                        if (CommonStatus.SimPinStatus == (int)SimStatus.ePIN_OK)
+                        {
+                            NativeMethods.EnterPIN(CommonStatus.H4gModuleHandle, CommonStatus.PinCode);
+                        }
+                    }
+                    // A network type other than 3G-only or 4G-only runs both branches: the 4G
+                    // connect first, then the 3G connect on the reopened handle.
+                    if (CommonStatus.NetworkType != DevNwType.e4G_ONLY)
+                    {
+                        NativeMethods.Connect3g(CommonStatus.H4gModuleHandle);
+                    }
+                });
+
+                CommonStatus.OperationTriggered = true;
+            }
+        }
+        /// <summary>
+        /// Disconnect reopens the module the same way as connect, but it does not enter the PIN
+        /// again.
+        /// </summary>
+        private async void ConnectCheckBox_Unchecked(object sender, RoutedEventArgs e)
+        {
+            if (CommonStatus.OperationTriggered == true)
+            {
+                CommonStatus.ConnectSwitchStatus = false;
+                CommonStatus.OperationTriggered = false;
+
+                await System.Threading.Tasks.Task.Run(() =>
+                {
+                    NativeMethods.Disconnect(CommonStatus.H4gModuleHandle);
+                    NativeMethods.SaveConfig(CommonStatus.H4gModuleHandle);
+                    NativeMethods.Close4gSerial(CommonStatus.H4gModuleHandle);
+                });
+
+                await System.Threading.Tasks.Task.Run(() =>
+                {
+                    Thread.Sleep(5000);
+                    CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
+                });
+
+                CommonStatus.OperationTriggered = true;
+            }
+        }
+
+        // Manage Unexpected USB Disconnection
+        private async void DispDisconnect()
+        {
+            // Guard is lowered before reinitialising, so the status reset below cannot trigger a
+            // connect.
+            CommonStatus.OperationTriggered = false;
+
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                // SemaphoreSerial serialises all serial traffic with the module. Every Wait here
+                // has a matching Release.
+                CommonStatus.SemaphoreSerial.Wait();
+                NativeMethods.Init4GModule(CommonStatus.H4gModuleHandle);
+                CommonStatus.SemaphoreSerial.Release();
+            });
+
+
+            // CommonStatus reset
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                this.Dispatcher.Invoke(() =>
+                {
+                    CommonStatus.OperationTriggered = false;
+                    CommonStatus.SignalQuality = 99;
+                    UpdateSignalLevel(CommonStatus.SignalQuality);
+                    SetConnectSwitch(false);
+                    ConnectCheckBox.IsEnabled = true;
+                    CommonStatus.OperationTriggered = true;
+                });
+            });
+        }
+
+        // Manage waiting for Moduel UP
+        private async void DispWaiting()
+        {
+            // Update UI
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                Dispatcher.Invoke(() =>
+                {
+                    ConnectCheckBox.IsEnabled = false;
+                    SetConnectSwitch(null);
+                    UpdateSignalLevel(-1);
+                }
+                );
+            });
+
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                // The semaphore taken here is not released in this method.
+                CommonStatus.SemaphoreSerial.Wait();
+
+                CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
+            });
+
+            /* When the setting changes from 3G only module to 4G only module,
+               when it is opened with WiatOpen(), the module enumerate does not complete.
+               Add time to cope with it
+            */
+            Thread.Sleep(3000);
+        }
+
+        // Manage Connection switch status
+        private async void SetConnectSwitch(bool? status)
+        {
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                this.Dispatcher.Invoke(() =>
+                {
+                    // Nothing is written when the box already shows the requested state, so the
+                    // guard is not toggled and Checked/Unchecked do not fire for no reason.
+                    if (ConnectCheckBox.IsChecked != status)
+                    {
+                        CommonStatus.ConnectSwitchStatus = status;
+                        // Setting IsChecked raises Checked/Unchecked synchronously. With the guard
+                        // false, those handlers return at once.
+                        CommonStatus.OperationTriggered = false;
+
+                        if (status == true)
+                        {
+                            ConnectCheckBox.IsChecked = true;
+                            ConnectStatus.Text = "On";
+                            ConnectCheckBox.IsEnabled = true;
+                        }
+                        else if (status == false)
+                        {
+                            ConnectStatus.Text = "Off";
+                            ConnectCheckBox.IsChecked = false;
+                            ConnectCheckBox.IsEnabled = true;
+                        }
+                        else
+                        {
+                            ConnectCheckBox.IsChecked = null;
+                            ConnectStatus.Text = "";
+                            ConnectCheckBox.IsEnabled = false;
+                        }
+
+                        CommonStatus.OperationTriggered = true;
+                    }
+                });
+            });
+        }
+
+        /// <summary>
+        /// Runs once a second on the UI thread. An invalid handle means the module is dropped or
+        /// still starting, so the waiting state is shown instead of the switch.
+        /// </summary>
+        private async void TimerReduce_Tick(object sender, EventArgs e)
+        {
+            if (CommonStatus.H4gModuleHandle.IsInvalid)
+            {
+                DispWaiting();
+            }
+            else
+            {
+                this.Dispatcher.Invoke(() =>
+                {
+                    ConnectCheckBox.IsEnabled = true;
+                });
+
+                this.UpdateConnectionSwitchStatus();
+            }
+
+            // 99 is the "no signal" value, so it stands if CheckReady leaves Quality unchanged.
+            int Quality = 99;
+            StringBuilder operatorName = new StringBuilder(64);
+            StringBuilder apnName = new StringBuilder(64);
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                // This query does not take SemaphoreSerial, unlike the same call in
+                // UpdateConnectStatus.
+                CommonStatus.ConnectStatus = NativeMethods.CheckReady(CommonStatus.H4gModuleHandle, ref Quality, operatorName, apnName);
+            });
+            CommonStatus.SignalQuality = Quality;
+
+            // Update UI
+            this.UpdateConnectStatus(false);
+            this.UpdateSignalLevel(CommonStatus.SignalQuality);
+
+            return;
+        }
+        private async void UpdateConnectionSwitchStatus()
+        {
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                this.Dispatcher.Invoke(() =>
+                {
+                    // The connect switch only reflects the link when the SIM is ready or the PIN
+                    // was accepted. A PIN/PUK request forces Off, and any other SIM state gives
+                    // the indeterminate state.
+                    if (CommonStatus.SimPinStatus == (int)SimStatus.READY || CommonStatus.SimPinStatus == (int)SimStatus.ePIN_OK)
+                    {
+                        // 16384 from CheckReady maps to connected. 8192 is handled as an
+                        // unexpected USB disconnection, and any other value clears the signal and
+                        // the switch.
+                        if (CommonStatus.ConnectStatus == 16384)
+                        {
+                            SetConnectSwitch(true);
+                        }
+                        else if (CommonStatus.ConnectStatus == 8192)
+                        {
+                            DispDisconnect();
+                        }
+                        else
+                        {
+                            CommonStatus.SignalQuality = 99;
+                            UpdateSignalLevel(CommonStatus.SignalQuality);
+                            SetConnectSwitch(null);
+                        }
+                    }
+                    else if (CommonStatus.SimPinStatus == (int)SimStatus.ePIN_REQUIRED || CommonStatus.SimPinStatus == (int)SimStatus.ePUK_REQUIRED)
+                    {
+                        SetConnectSwitch(false);
+                    }
+                    else
+                    {
+                        SetConnectSwitch(null);
+                    }
+                });
+            });
+
+            return;
+        }
+        /// <summary>
+        /// Rescan is not read here.
+        /// </summary>
+        private async void UpdateConnectStatus(bool Rescan)
+        {
+            int Quality = 99;
+            int pinRemainingTimes = 0, pukRemainingTimes = 0;
+            StringBuilder operatorName = new StringBuilder(64);
+            StringBuilder apnName = new StringBuilder(64);
+            // The two queries take the semaphore separately, so other serial users can run between
+            // the link check and the SIM check.
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                CommonStatus.SemaphoreSerial.Wait();
+                CommonStatus.ConnectStatus = NativeMethods.CheckReady(CommonStatus.H4gModuleHandle, ref Quality, operatorName, apnName);
+                CommonStatus.SignalQuality = Quality;
+                CommonStatus.SemaphoreSerial.Release();
+            });
+
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                CommonStatus.SemaphoreSerial.Wait();
+                CommonStatus.SimPinStatus = NativeMethods.GetSimPinState(CommonStatus.H4gModuleHandle, ref pinRemainingTimes, ref pukRemainingTimes);
+                CommonStatus.SemaphoreSerial.Release();
+            });
+
+
+            // Update UI
+            this.UpdateConnectionSwitchStatus();
+        }
+
+        /// <summary>
+        /// Levels 0 to 7 map to bars two per step, and 1 is the only single-bar value. For example
+        /// 5 shows Level3 and 7 shows Level4. 99 means no signal, -1 means waiting for the module,
+        /// and anything else out of range shows zero bars.
+        /// </summary>
+        private async void UpdateSignalLevel(int Level)
+        {
+            // Update UI
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                this.Dispatcher.Invoke(() =>
+                {
+                    switch (Level)
+                    {
+                        case 99:
+                            // The relative URIs are resolved against the application base, one
+                            // folder above Views.
+                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Levelx.png", UriKind.Relative));
+                            break;
+                        case -1:
+                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Levelw.png", UriKind.Relative));
+                            break;
+
+                        case 6:
+                        case 7:
+                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Level4.png", UriKind.Relative));
+                            break;
+
+                        case 4:
+                        case 5:
+                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Level3.png", UriKind.Relative));
+                            break;
+
+                        case 2:
+                        case 3:
+                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Level2.png", UriKind.Relative));
+                            break;
+
+                        case 1:
+                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Level1.png", UriKind.Relative));
+                            break;
+
+
+                        case 0:
+                        default:
+                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Level0.png", UriKind.Relative));
+                            break;
+                    }
+                });
+            });
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+using _4gCellularControl.CellularCtrl;
+using _4gCellularControl.Common;
+
+namespace _4gCellularControl.Views
+{
+    /// <summary>
+    /// SimLockPIN.xaml 的交互逻辑
+    /// </summary>
+    public partial class SimLockPIN : Window
+    {
+        public SimLockPIN()
+        {
+            InitializeComponent();
+        }
+        private async void Close_Button_Click(object sender, RoutedEventArgs e)
+        {
+            string pinCode = UnlockPinCode.Password.Trim();
+            int pinRemainingTimes = 0, pukRemainingTimes = 0;
+            await Task.Run(() =>
+            {
+                // The PIN is submitted by enabling the lock with it, and the state read right
+                // after decides success, so the two calls must stay in this order.
+                NativeMethods.EnablePIN(CommonStatus.H4gModuleHandle, true, pinCode);
+                CommonStatus.SimPinStatus = NativeMethods.GetSimPinState(CommonStatus.H4gModuleHandle, ref pinRemainingTimes, ref pukRemainingTimes);
+            });
+            // The wait runs off the UI thread, so the dialog stays responsive.
+            await Task.Run(() => System.Threading.Thread.Sleep(500));
+            if (CommonStatus.SimPinStatus == (int)PinStatus.SIMPIN_READY)
+            {
+                await Task.Run(() =>
+                {
+                    // Once unlocked, the same PIN turns the lock off so later starts need no PIN.
+                    NativeMethods.EnablePIN(CommonStatus.H4gModuleHandle, false, pinCode);
+                    CommonStatus.SimPinStatus = NativeMethods.GetSimPinState(CommonStatus.H4gModuleHandle, ref pinRemainingTimes, ref pukRemainingTimes);
+                });
+                // PinFlag is set only after a successful unlock.
+                CommonStatus.PinFlag = true;
+                Tip46 tipPage = new Tip46("解锁成功 !")
+                {
+                    Owner = this
+                };
+                tipPage.ShowDialog();
+                this.Close();
+            }
+            else
+            {
+                MainWindow.Log("Simlock解锁失败");
+                SimLockPIN lockPinPage = new SimLockPIN
+                {
+                    Owner = this
+                };
+                this.Close();
+                lockPinPage.Show();
+            }
+        }
+        private void Grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            this.DragMove();
+        }
+
+        private void Window_ContentRendered(object sender, EventArgs e)
+        {
+            // The count shown comes from CommonStatus when the window renders, not from the counts
+            // that GetSimPinState writes into the locals in the click handler.
+            PinRemain.Text = CommonStatus.PinRemainingTimes.ToString();
+        }
+    }
+}
