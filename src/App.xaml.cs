@@ -47,14 +47,14 @@ namespace _4gCellularControl
             // file set.
             if(loop>2)
             {
-                System.Windows.MessageBox.Show(Properties.Resources.ErrorCommandLine,Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
+                System.Windows.MessageBox.Show(_4gCellularControl.Properties.Resources.ErrorCommandLine,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
                 parseResult=ExitInvalidParam;
             }else{
                 StringBuilder sb=new StringBuilder(260);
                 // The module is checked before any option is read, so even /FACTORYRESET stops
                 // here when the module is missing.
                 if(!CellularCtrl.NativeMethods.Find4gPort("USB\\VID_1546&PID_1146",sb)){
-                    MessageBox.Show(Properties.Resources.ModuleNotFound,Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
+                    MessageBox.Show(_4gCellularControl.Properties.Resources.ModuleNotFound,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
                     parseResult=ExitModuleNotFound;
                 }else {
                     if(loop==1){
@@ -64,17 +64,17 @@ namespace _4gCellularControl
                             CellularCtrl.NativeMethods.SetLogFileName(DefaultLogName);
                         }else if(e.Args[0].ToUpper().Equals(FactoryResetParam))
                         {
-                            if(System.Windows.MessageBoxResult.OK==System.Windows.MessageBox.Show(Properties.Resources.FactoryResetExecute,Properties.Resources.Title,System.Windows.MessageBoxButton.OKCancel,System.Windows.MessageBoxImage.Exclamation)){
+                            if(System.Windows.MessageBoxResult.OK==System.Windows.MessageBox.Show(_4gCellularControl.Properties.Resources.FactoryResetExecute,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OKCancel,System.Windows.MessageBoxImage.Exclamation)){
                                 CellularCtrl.NativeMethods.SetLogFileName(FactoryResetLogName);
                                 Common.CommonStatus.H4gModuleHandle=CellularCtrl.NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
                                 CellularCtrl.NativeMethods.FactoryReset(Common.CommonStatus.H4gModuleHandle);
-                                System.Windows.MessageBox.Show(Properties.Resources.FactoryResetDone,Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Information);
+                                System.Windows.MessageBox.Show(_4gCellularControl.Properties.Resources.FactoryResetDone,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Information);
                             }
                             // This is set whether or not the user confirmed, so the process always
                             // exits instead of showing the main view.
                             parseResult=ExitFactoryResetDone;
                         }else{
-                            MessageBox.Show(Properties.Resources.ErrorCommandLine,Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
+                            MessageBox.Show(_4gCellularControl.Properties.Resources.ErrorCommandLine,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
                             parseResult=ExitInvalidParam;
                         }
                     }else if(loop==2){
@@ -84,7 +84,7 @@ namespace _4gCellularControl
                         {
                             CellularCtrl.NativeMethods.SetLogFileName(e.Args[1]);
                         }else{
-                            MessageBox.Show(Properties.Resources.ErrorCommandLine,Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
+                            MessageBox.Show(_4gCellularControl.Properties.Resources.ErrorCommandLine,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
                             parseResult=ExitInvalidParam;
                         }
                     }
