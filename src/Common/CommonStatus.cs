@@ -30,6 +30,7 @@ namespace _4gCellularControl.Common
             UserName = string.Empty;
             Password = string.Empty;
             PinCode = string.Empty;
+            PinFlag = false;
             AuthType = Constants.AuthTypeChap;
             NetworkType = Constants.NetworkType4g;
             WindowChanged = true;
@@ -117,6 +118,11 @@ namespace _4gCellularControl.Common
         /// Gets or sets the SIM PIN code.
         /// </summary>
         public static string PinCode { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the SIM PIN was accepted by the lock dialog.
+        /// </summary>
+        public static bool PinFlag { get; set; }
 
         /// <summary>
         /// Gets or sets the remaining times for the PIN.

@@ -30,6 +30,10 @@ namespace _4gCellularControl.Views
             string oldPinCode = CurrentPIN.Password;
             string newPinCode = NewPIN.Password;
             await Task.Run(() => iRet = NativeMethods.ChangePIN(Common.CommonStatus.H4gModuleHandle, oldPinCode, newPinCode));
+            if (iRet == Constants.SeriErrorOk)
+            {
+                Common.CommonStatus.PinCode = newPinCode;
+            }
             // The PIN state is read back 500 ms after the change request, then stored in
             // SimPinStatus before the dialog closes.
             await Task.Run(() => Thread.Sleep(500));

@@ -24,6 +24,7 @@ namespace _4gCellularControl.Views
             // The PIN is read before Task.Run because the PasswordBox belongs to the UI thread.
             string pinCode = UnlockPinCode.Password;
 
+            Common.CommonStatus.PinCode = pinCode;
             await Task.Run(() => NativeMethods.EnterPIN(Common.CommonStatus.H4gModuleHandle, pinCode));
             // The PIN state is re-read 500 ms after entry, and SimPinStatus is updated before
             // Close.

@@ -3,6 +3,7 @@ using _4gCellularControl.Common;
 using _4gCellularControl.Properties;
 using System;
 using System.Runtime.CompilerServices;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -311,6 +312,198 @@ namespace _4gCellularControl.Views
             // DragMove lets the window be moved by dragging anywhere on it. WPF only allows it
             // while the left mouse button is down, which this handler guarantees.
             this.DragMove();
+        }
+
+        private void Window_Activated(object sender, EventArgs e)
+        {
+            if (CommonStatus.WindowChanged)
+            {
+                CommonStatus.WindowChanged = false;
+                timerExpand.Start();
+            }
+        }
+
+        /// <summary>
+        /// Fills the APN fields from CommonStatus. OperationTriggered is cleared before each field
+        /// is set, so that none of them is counted as an edit.
+        /// </summary>
+        private void Window_ContentRendered(object sender, EventArgs e)
+        {
+            CommonStatus.OperationTriggered = false;
+            ApnName.Text = CommonStatus.ApnName;
+            CommonStatus.OperationTriggered = false;
+            UserName.Text = CommonStatus.UserName;
+            CommonStatus.OperationTriggered = false;
+            Password.Password = CommonStatus.Password;
+            CommonStatus.OperationTriggered = false;
+            Authtype.SelectedIndex = CommonStatus.AuthType;
+            CommonStatus.OperationTriggered = false;
+            Networktype.SelectedIndex = CommonStatus.NetworkType;
+            CommonStatus.OperationTriggered = true;
+        }
+
+        private void Reduce_Button_Click(object sender, RoutedEventArgs e)
+        {
+            timerExpand.Stop();
+            CommonStatus.WindowChanged = true;
+            this.Hide();
+            Application.Current.MainWindow.Show();
+        }
+
+        private void Close_Button_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        /// <summary>
+        /// Shuts the application down, so the hidden compact view does not keep the process and
+        /// its single-instance mutex alive.
+        /// </summary>
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            timerExpand.Stop();
+            Application.Current.Shutdown();
+        }
+
+        /// <summary>
+        /// Runs once a second on the UI thread while this view is shown. An invalid handle means
+        /// the module is dropped or still starting, so the waiting state is shown instead of the
+        /// switches. A link error from CheckReady is shown as a disconnection.
+        /// </summary>
+        private async void TimerExpand_Tick(object sender, EventArgs e)
+        {
+            // While a dialog of this view is open it talks to the module itself, and the lock
+            // switch keeps the state that the user asked for.
+            if (this.OwnedWindows.Count != 0)
+            {
+                return;
+            }
+            if (CommonStatus.H4gModuleHandle.IsInvalid)
+            {
+                DispWaiting();
+            }
+            else
+            {
+                ConnectCheckBox.IsEnabled = true;
+                LockCheckBox.IsEnabled = true;
+                ApnName.IsEnabled = true;
+                Authtype.IsEnabled = true;
+                UserName.IsEnabled = true;
+                Password.IsEnabled = true;
+                Networktype.IsEnabled = true;
+                UpdateConnectionSwitchStatus();
+            }
+
+            StringBuilder operatorName = new StringBuilder(64);
+            StringBuilder apnName = new StringBuilder(64);
+            await MainView_reduce.ReadModuleStatus(operatorName, apnName);
+            CommonStatus.OperatorName = operatorName.ToString();
+            CurrnetOperator.Text = CommonStatus.OperatorName;
+            CurrentApn.Text = apnName.ToString();
+            UpdateSignalLevel(CommonStatus.SignalQuality);
+            switch (CommonStatus.SimPinStatus)
+            {
+                case Constants.SeriErrorSimPinLocked:
+                    SimStatus.Text = _4gCellularControl.Properties.Resources.EnterPINtoConnect;
+                    break;
+                case Constants.SeriErrorSimPukLocked:
+                    SimStatus.Text = _4gCellularControl.Properties.Resources.UnlockPUK;
+                    break;
+                case Constants.SeriErrorSimCanNotUse:
+                    SimStatus.Text = _4gCellularControl.Properties.Resources.SimCanNotUse;
+                    break;
+                default:
+                    SimStatus.Text = string.Empty;
+                    break;
+            }
+            if (CommonStatus.ConnectStatus >= Constants.SeriErrorResponse && CommonStatus.ConnectStatus <= Constants.SeriErrorCommNotReady)
+            {
+                DispDisconnect();
+            }
+        }
+
+        /// <summary>
+        /// Registers the APN settings from the fields, then connects with the compact view's
+        /// sequence. An APN that the module still lacks shows ErrorAPNSetting.
+        /// </summary>
+        private async void ConnectCheckBox_Checked(object sender, RoutedEventArgs e)
+        {
+            if (CommonStatus.OperationTriggered)
+            {
+                CommonStatus.ConnectSwitchStatus = true;
+                CommonStatus.OperationTriggered = false;
+                MainView_reduce.UnlockSim(this);
+                CommonStatus.ApnName = ApnName.Text;
+                CommonStatus.UserName = UserName.Text;
+                CommonStatus.Password = Password.Password;
+                CommonStatus.AuthType = Authtype.SelectedIndex;
+                CommonStatus.NetworkType = Networktype.SelectedIndex;
+                int Quality = 99;
+                int result = Constants.SeriErrorOk;
+                await Task.Run(() =>
+                {
+                    NativeMethods.SetRAT(CommonStatus.H4gModuleHandle, CommonStatus.NetworkType);
+                    if (CommonStatus.NetworkType != Constants.NetworkType3g)
+                    {
+                        NativeMethods.Register4gAPN(CommonStatus.H4gModuleHandle, CommonStatus.ApnName, CommonStatus.UserName, CommonStatus.Password, CommonStatus.AuthType);
+                    }
+                    if (CommonStatus.NetworkType != Constants.NetworkType4g)
+                    {
+                        NativeMethods.Register3gAPN(CommonStatus.H4gModuleHandle, CommonStatus.ApnName, CommonStatus.UserName, CommonStatus.Password, CommonStatus.AuthType);
+                    }
+                    MainView_reduce.ConnectModule();
+                    result = NativeMethods.CheckReady(CommonStatus.H4gModuleHandle, ref Quality, new StringBuilder(64), new StringBuilder(64));
+                });
+                CommonStatus.ApnSettingChangeCount = 0;
+                if (result == Constants.SeriErrorApnNotreg)
+                {
+                    System.Windows.MessageBox.Show(_4gCellularControl.Properties.Resources.ErrorAPNSetting, _4gCellularControl.Properties.Resources.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                    DispCannotConnect();
+                }
+                CommonStatus.OperationTriggered = true;
+            }
+        }
+
+        private async void ConnectCheckBox_Unchecked(object sender, RoutedEventArgs e)
+        {
+            if (CommonStatus.OperationTriggered)
+            {
+                CommonStatus.ConnectSwitchStatus = false;
+                CommonStatus.OperationTriggered = false;
+                await Task.Run(MainView_reduce.DisconnectModule);
+                CommonStatus.OperationTriggered = true;
+            }
+        }
+
+        private void LockCheckBox_Checked(object sender, RoutedEventArgs e)
+        {
+            ChangeLock(true);
+        }
+
+        private void LockCheckBox_Unchecked(object sender, RoutedEventArgs e)
+        {
+            ChangeLock(false);
+        }
+
+        /// <summary>
+        /// Keeps the lock state that the user asked for, for SimLockPIN, and asks there for the PIN
+        /// that sets it. Changes made from code pass by.
+        /// </summary>
+        private void ChangeLock(bool status)
+        {
+            if (CommonStatus.OperationTriggered)
+            {
+                CommonStatus.LockSwitchStatus = status;
+                new SimLockPIN { Owner = this }.ShowDialog();
+            }
+        }
+
+        private void ChangePin_Click(object sender, RoutedEventArgs e)
+        {
+            if (CommonStatus.OperationTriggered)
+            {
+                new ChangePIN { Owner = this }.ShowDialog();
+            }
         }
     }
 }

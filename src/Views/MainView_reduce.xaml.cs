@@ -1,6 +1,7 @@
 namespace _4gCellularControl.Views
 {
     using Common;
+    using Microsoft.Win32.SafeHandles;
     using System;
     using System.Text;
     using System.Threading;
@@ -32,6 +33,49 @@ namespace _4gCellularControl.Views
         {
             DragMove();
         }        
+        /// <summary>
+        /// Writes a line to the trace log.
+        /// </summary>
+        internal static void Log(string message)
+        {
+            System.Diagnostics.Trace.WriteLine(message);
+        }
+        /// <summary>
+        /// On the first showing, or back from the expanded view, opens the module if it is not open
+        /// yet and starts the poll.
+        /// </summary>
+        private void Window_Activated(object sender, EventArgs e)
+        {
+            if (CommonStatus.WindowChanged)
+            {
+                CommonStatus.WindowChanged = false;
+                if (CommonStatus.H4gModuleHandle == null)
+                {
+                    CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule(Constants.HardwareId);
+                }
+                timerReduce.Start();
+            }
+        }
+        private void Expand_Button_Click(object sender, RoutedEventArgs e)
+        {
+            timerReduce.Stop();
+            CommonStatus.WindowChanged = true;
+            Hide();
+            MainViewExpand.Show();
+        }
+        private void Close_Button_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+        /// <summary>
+        /// Shuts the application down, so the hidden other view does not keep the process and its
+        /// single-instance mutex alive.
+        /// </summary>
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            timerReduce.Stop();
+            Application.Current.Shutdown();
+        }
         private async void Window_ContentRendered(object sender, EventArgs e)
         {
             // CommonStatus initialization
@@ -56,45 +100,67 @@ namespace _4gCellularControl.Views
                 // further clicks during the reconnect are ignored.
                 CommonStatus.OperationTriggered = false;
 
-                await System.Threading.Tasks.Task.Run(() =>
-                {
-                    if (CommonStatus.NetworkType != DevNwType.e3G_ONLY)
-                    {
-                        // The serial port is closed and reopened after a 4G connect, and the PIN
-                        // is entered again on the new handle when it was accepted before.
-                        NativeMethods.Connect4g(CommonStatus.H4gModuleHandle);
-                        NativeMethods.SaveConfig(CommonStatus.H4gModuleHandle);
-                        NativeMethods.Close4gSerial(CommonStatus.H4gModuleHandle);
+                UnlockSim(this);
 
-                        // The handle is marked invalid before Close, so the timer tick sees
-                        // IsInvalid and shows the waiting state instead of querying a dead port.
-                        CommonStatus.H4gModuleHandle.SetHandleAsInvalid();
-                        CommonStatus.H4gModuleHandle.Close();
-
-                        // The 5 second wait gives the module time to enumerate again on USB before
-                        // it is reopened by device ID.
-                        Thread.Sleep(5000);
-                        CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
-                        if (CommonStatus.SimPinStatus == (int)SimStatus.ePIN_OK)
-                        {
-                            NativeMethods.EnterPIN(CommonStatus.H4gModuleHandle, CommonStatus.PinCode);
-                        }
-                    }
-                    // A network type other than 3G-only or 4G-only runs both branches: the 4G
-                    // connect first, then the 3G connect on the reopened handle.
-                    if (CommonStatus.NetworkType != DevNwType.e4G_ONLY)
-                    {
-                        NativeMethods.Connect3g(CommonStatus.H4gModuleHandle);
-                    }
-                });
+                await System.Threading.Tasks.Task.Run(ConnectModule);
 
                 CommonStatus.OperationTriggered = true;
             }
         }
         /// <summary>
-        /// Disconnect reopens the module the same way as connect, but it does not enter the PIN
-        /// again.
+        /// Asks for the PIN, or for the PUK, when the SIM is locked, so that the connect can go on.
         /// </summary>
+        internal static void UnlockSim(Window owner)
+        {
+            if (CommonStatus.SimPinStatus == Constants.SeriErrorSimPinLocked)
+            {
+                new ConnectPIN { Owner = owner }.ShowDialog();
+            }
+            else if (CommonStatus.SimPinStatus == Constants.SeriErrorSimPukLocked)
+            {
+                new UnlockPUK { Owner = owner }.ShowDialog();
+            }
+        }
+        /// <summary>
+        /// The connect sequence that both views run on a worker thread.
+        /// </summary>
+        internal static void ConnectModule()
+        {
+            // Read before the port closes: the poll overwrites SimPinStatus while the module is
+            // reopened.
+            bool pinAccepted = CommonStatus.SimPinStatus == Constants.SeriErrorSimUnlocked;
+            if (CommonStatus.NetworkType != Constants.NetworkType3g)
+            {
+                // The serial port is closed and reopened after a 4G connect, and the PIN
+                // is entered again on the new handle when it was accepted before.
+                NativeMethods.Connect4g(CommonStatus.H4gModuleHandle);
+                NativeMethods.SaveConfig(CommonStatus.H4gModuleHandle);
+                NativeMethods.Close4gSerial(CommonStatus.H4gModuleHandle);
+
+                // An invalid handle takes the old one's place before it is closed, so the timer
+                // tick sees IsInvalid and shows the waiting state instead of querying a dead port.
+                // SetHandleAsInvalid keeps Close from freeing the port that Close4gSerial closed.
+                System.Runtime.InteropServices.SafeHandle closedHandle = CommonStatus.H4gModuleHandle;
+                CommonStatus.H4gModuleHandle = new SafeFileHandle(new IntPtr(-1), false);
+                closedHandle.SetHandleAsInvalid();
+                closedHandle.Close();
+
+                // The 5 second wait gives the module time to enumerate again on USB before
+                // it is reopened by device ID.
+                Thread.Sleep(5000);
+                CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
+                if (pinAccepted)
+                {
+                    NativeMethods.EnterPIN(CommonStatus.H4gModuleHandle, CommonStatus.PinCode);
+                }
+            }
+            // A network type other than 3G-only or 4G-only runs both branches: the 4G
+            // connect first, then the 3G connect on the reopened handle.
+            if (CommonStatus.NetworkType != Constants.NetworkType4g)
+            {
+                NativeMethods.Connect3g(CommonStatus.H4gModuleHandle);
+            }
+        }
         private async void ConnectCheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
             if (CommonStatus.OperationTriggered == true)
@@ -102,21 +168,22 @@ namespace _4gCellularControl.Views
                 CommonStatus.ConnectSwitchStatus = false;
                 CommonStatus.OperationTriggered = false;
 
-                await System.Threading.Tasks.Task.Run(() =>
-                {
-                    NativeMethods.Disconnect(CommonStatus.H4gModuleHandle);
-                    NativeMethods.SaveConfig(CommonStatus.H4gModuleHandle);
-                    NativeMethods.Close4gSerial(CommonStatus.H4gModuleHandle);
-                });
-
-                await System.Threading.Tasks.Task.Run(() =>
-                {
-                    Thread.Sleep(5000);
-                    CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
-                });
+                await System.Threading.Tasks.Task.Run(DisconnectModule);
 
                 CommonStatus.OperationTriggered = true;
             }
+        }
+        /// <summary>
+        /// Disconnect reopens the module the same way as connect, but it does not enter the PIN
+        /// again. Both views run it on a worker thread.
+        /// </summary>
+        internal static void DisconnectModule()
+        {
+            NativeMethods.Disconnect(CommonStatus.H4gModuleHandle);
+            NativeMethods.SaveConfig(CommonStatus.H4gModuleHandle);
+            NativeMethods.Close4gSerial(CommonStatus.H4gModuleHandle);
+            Thread.Sleep(5000);
+            CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
         }
 
         // Manage Unexpected USB Disconnection
@@ -168,10 +235,10 @@ namespace _4gCellularControl.Views
 
             await System.Threading.Tasks.Task.Run(() =>
             {
-                // The semaphore taken here is not released in this method.
                 CommonStatus.SemaphoreSerial.Wait();
 
                 CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
+                CommonStatus.SemaphoreSerial.Release();
             });
 
             /* When the setting changes from 3G only module to 4G only module,
@@ -269,7 +336,7 @@ namespace _4gCellularControl.Views
                     // The connect switch only reflects the link when the SIM is ready or the PIN
                     // was accepted. A PIN/PUK request forces Off, and any other SIM state gives
                     // the indeterminate state.
-                    if (CommonStatus.SimPinStatus == (int)SimStatus.READY || CommonStatus.SimPinStatus == (int)SimStatus.ePIN_OK)
+                    if (CommonStatus.SimPinStatus == Constants.SeriErrorOk || CommonStatus.SimPinStatus == Constants.SeriErrorSimUnlocked)
                     {
                         // 16384 from CheckReady maps to connected. 8192 is handled as an
                         // unexpected USB disconnection, and any other value clears the signal and
@@ -289,7 +356,7 @@ namespace _4gCellularControl.Views
                             SetConnectSwitch(null);
                         }
                     }
-                    else if (CommonStatus.SimPinStatus == (int)SimStatus.ePIN_REQUIRED || CommonStatus.SimPinStatus == (int)SimStatus.ePUK_REQUIRED)
+                    else if (CommonStatus.SimPinStatus == Constants.SeriErrorSimPinLocked || CommonStatus.SimPinStatus == Constants.SeriErrorSimPukLocked)
                     {
                         SetConnectSwitch(false);
                     }
@@ -307,10 +374,19 @@ namespace _4gCellularControl.Views
         /// </summary>
         private async void UpdateConnectStatus(bool Rescan)
         {
+            await ReadModuleStatus(new StringBuilder(64), new StringBuilder(64));
+
+            // Update UI
+            this.UpdateConnectionSwitchStatus();
+        }
+        /// <summary>
+        /// Reads the link and SIM state into CommonStatus, and the operator and APN into the two
+        /// builders. Both views poll with it.
+        /// </summary>
+        internal static async System.Threading.Tasks.Task ReadModuleStatus(StringBuilder operatorName, StringBuilder apnName)
+        {
             int Quality = 99;
             int pinRemainingTimes = 0, pukRemainingTimes = 0;
-            StringBuilder operatorName = new StringBuilder(64);
-            StringBuilder apnName = new StringBuilder(64);
             // The two queries take the semaphore separately, so other serial users can run between
             // the link check and the SIM check.
             await System.Threading.Tasks.Task.Run(() =>
@@ -325,12 +401,10 @@ namespace _4gCellularControl.Views
             {
                 CommonStatus.SemaphoreSerial.Wait();
                 CommonStatus.SimPinStatus = NativeMethods.GetSimPinState(CommonStatus.H4gModuleHandle, ref pinRemainingTimes, ref pukRemainingTimes);
+                CommonStatus.PinRemainingTimes = pinRemainingTimes;
+                CommonStatus.PukRemainingTimes = pukRemainingTimes;
                 CommonStatus.SemaphoreSerial.Release();
             });
-
-
-            // Update UI
-            this.UpdateConnectionSwitchStatus();
         }
 
         /// <summary>

@@ -29,16 +29,21 @@ namespace _4gCellularControl.Views
             });
             // The wait runs off the UI thread, so the dialog stays responsive.
             await Task.Run(() => System.Threading.Thread.Sleep(500));
-            if (CommonStatus.SimPinStatus == (int)PinStatus.SIMPIN_READY)
+            if (CommonStatus.SimPinStatus == Constants.SeriErrorSimUnlocked)
             {
-                await Task.Run(() =>
+                if (CommonStatus.LockSwitchStatus == false)
                 {
-                    // Once unlocked, the same PIN turns the lock off so later starts need no PIN.
-                    NativeMethods.EnablePIN(CommonStatus.H4gModuleHandle, false, pinCode);
-                    CommonStatus.SimPinStatus = NativeMethods.GetSimPinState(CommonStatus.H4gModuleHandle, ref pinRemainingTimes, ref pukRemainingTimes);
-                });
+                    await Task.Run(() =>
+                    {
+                        // When the lock is wanted off, the same PIN turns it off so later starts
+                        // need no PIN.
+                        NativeMethods.EnablePIN(CommonStatus.H4gModuleHandle, false, pinCode);
+                        CommonStatus.SimPinStatus = NativeMethods.GetSimPinState(CommonStatus.H4gModuleHandle, ref pinRemainingTimes, ref pukRemainingTimes);
+                    });
+                }
                 // PinFlag is set only after a successful unlock.
                 CommonStatus.PinFlag = true;
+                CommonStatus.PinCode = pinCode;
                 Tip46 tipPage = new Tip46("解锁成功 !")
                 {
                     Owner = this
@@ -48,10 +53,10 @@ namespace _4gCellularControl.Views
             }
             else
             {
-                MainWindow.Log("Simlock解锁失败");
+                MainView_reduce.Log("Simlock解锁失败");
                 SimLockPIN lockPinPage = new SimLockPIN
                 {
-                    Owner = this
+                    Owner = this.Owner
                 };
                 this.Close();
                 lockPinPage.Show();

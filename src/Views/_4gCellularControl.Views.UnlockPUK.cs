@@ -23,6 +23,11 @@ namespace _4gCellularControl.Views
                 iRet = _4gCellularControl.CellularCtrl.NativeMethods.EnterPUK(_4gCellularControl.Common.CommonStatus.H4gModuleHandle, pukCode, newPinCode);
             });
 
+            if (iRet == _4gCellularControl.CellularCtrl.Constants.SeriErrorOk)
+            {
+                _4gCellularControl.Common.CommonStatus.PinCode = newPinCode;
+            }
+
             await System.Threading.Tasks.Task.Run(() =>
             {
                 _4gCellularControl.Common.CommonStatus.SimPinStatus = _4gCellularControl.CellularCtrl.NativeMethods.GetSimPinState(_4gCellularControl.Common.CommonStatus.H4gModuleHandle, ref pinRemainingTimes, ref pukRemainingTimes);
