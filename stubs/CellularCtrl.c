@@ -378,7 +378,7 @@ EXPORT int EnablePIN(intptr_t modemHandle, int enable, const char16 *pin)
     if (!is_open(modemHandle)) {
         return report("EnablePIN", SERI_COMM_HANDLE);
     }
-    if (!sim_ready() || !check_pin(pin)) {
+    if ((!sim_ready() && sim_state() != SERI_SIM_PIN_LOCKED) || !check_pin(pin)) {
         return report("EnablePIN", SERI_RESPONSE);
     }
     m.lock_on = enable != 0;
