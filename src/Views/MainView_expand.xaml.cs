@@ -39,7 +39,8 @@ namespace _4gCellularControl.Views
                 {
                     CommonStatus.ConnectSwitchStatus = status;
                     // Cleared while the check box is set from code, so this change is not treated
-                    // as a user operation, then restored to true once the switch is updated.
+                    // as a user operation, then restored as it was once the switch is updated.
+                    bool operationTriggered = CommonStatus.OperationTriggered;
                     CommonStatus.OperationTriggered = false;
                     switch (status)
                     {
@@ -61,7 +62,7 @@ namespace _4gCellularControl.Views
                             ConnectCheckBox.IsEnabled = false;
                             break;
                     }
-                    CommonStatus.OperationTriggered = true;
+                    CommonStatus.OperationTriggered = operationTriggered;
                 }
             })));
         }
@@ -74,6 +75,7 @@ namespace _4gCellularControl.Views
                 if (LockCheckBox.IsChecked != status)
                 {
                     CommonStatus.LockSwitchStatus = status;
+                    bool operationTriggered = CommonStatus.OperationTriggered;
                     CommonStatus.OperationTriggered = false;
                     switch (status)
                     {
@@ -95,7 +97,7 @@ namespace _4gCellularControl.Views
                             LockCheckBox.IsEnabled = false;
                             break;
                     }
-                    CommonStatus.OperationTriggered = true;
+                    CommonStatus.OperationTriggered = operationTriggered;
                 }
             })));
         }
@@ -166,12 +168,12 @@ namespace _4gCellularControl.Views
         {
             await Task.Run(() => this.Dispatcher.Invoke(new Action(() =>
             {
+                bool operationTriggered = CommonStatus.OperationTriggered;
                 CommonStatus.OperationTriggered = false;
                 SetConnectSwitch(false);
                 // 99 selects the no-signal image.
                 UpdateSignalLevel(99);
-                SetConnectSwitch(null);
-                CommonStatus.OperationTriggered = true;
+                CommonStatus.OperationTriggered = operationTriggered;
             })));
         }
 

@@ -182,6 +182,10 @@ namespace _4gCellularControl.Views
             NativeMethods.Disconnect(CommonStatus.H4gModuleHandle);
             NativeMethods.SaveConfig(CommonStatus.H4gModuleHandle);
             NativeMethods.Close4gSerial(CommonStatus.H4gModuleHandle);
+            System.Runtime.InteropServices.SafeHandle closedHandle = CommonStatus.H4gModuleHandle;
+            CommonStatus.H4gModuleHandle = new SafeFileHandle(new IntPtr(-1), false);
+            closedHandle.SetHandleAsInvalid();
+            closedHandle.Close();
             Thread.Sleep(5000);
             CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
         }
@@ -243,9 +247,10 @@ namespace _4gCellularControl.Views
 
             /* When the setting changes from 3G only module to 4G only module,
                when it is opened with WiatOpen(), the module enumerate does not complete.
-               Add time to cope with it
+               Add time to cope with it. The wait runs off the UI thread, so the window stays
+               responsive.
             */
-            Thread.Sleep(3000);
+            await System.Threading.Tasks.Task.Run(() => Thread.Sleep(3000));
         }
 
         // Manage Connection switch status
@@ -261,7 +266,9 @@ namespace _4gCellularControl.Views
                     {
                         CommonStatus.ConnectSwitchStatus = status;
                         // Setting IsChecked raises Checked/Unchecked synchronously. With the guard
-                        // false, those handlers return at once.
+                        // false, those handlers return at once. The guard is then put back as it
+                        // was, so a connect or disconnect still running keeps it lowered.
+                        bool operationTriggered = CommonStatus.OperationTriggered;
                         CommonStatus.OperationTriggered = false;
 
                         if (status == true)
@@ -283,7 +290,7 @@ namespace _4gCellularControl.Views
                             ConnectCheckBox.IsEnabled = false;
                         }
 
-                        CommonStatus.OperationTriggered = true;
+                        CommonStatus.OperationTriggered = operationTriggered;
                     }
                 });
             });
@@ -315,9 +322,9 @@ namespace _4gCellularControl.Views
             StringBuilder apnName = new StringBuilder(64);
             await System.Threading.Tasks.Task.Run(() =>
             {
-                // This query does not take SemaphoreSerial, unlike the same call in
-                // UpdateConnectStatus.
+                CommonStatus.SemaphoreSerial.Wait();
                 CommonStatus.ConnectStatus = NativeMethods.CheckReady(CommonStatus.H4gModuleHandle, ref Quality, operatorName, apnName);
+                CommonStatus.SemaphoreSerial.Release();
             });
             CommonStatus.SignalQuality = Quality;
 
