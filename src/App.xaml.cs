@@ -67,8 +67,12 @@ namespace _4gCellularControl
                             if(System.Windows.MessageBoxResult.OK==System.Windows.MessageBox.Show(_4gCellularControl.Properties.Resources.FactoryResetExecute,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OKCancel,System.Windows.MessageBoxImage.Exclamation)){
                                 CellularCtrl.NativeMethods.SetLogFileName(FactoryResetLogName);
                                 Common.CommonStatus.H4gModuleHandle=CellularCtrl.NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
-                                CellularCtrl.NativeMethods.FactoryReset(Common.CommonStatus.H4gModuleHandle);
-                                System.Windows.MessageBox.Show(_4gCellularControl.Properties.Resources.FactoryResetDone,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Information);
+                                if(Common.CommonStatus.H4gModuleHandle.IsInvalid){
+                                    MessageBox.Show(_4gCellularControl.Properties.Resources.ModuleInitFailed,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
+                                }else{
+                                    CellularCtrl.NativeMethods.FactoryReset(Common.CommonStatus.H4gModuleHandle);
+                                    System.Windows.MessageBox.Show(_4gCellularControl.Properties.Resources.FactoryResetDone,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Information);
+                                }
                             }
                             // This is set whether or not the user confirmed, so the process always
                             // exits instead of showing the main view.

@@ -34,6 +34,10 @@ namespace _4gCellularControl.Views
             {
                 Common.CommonStatus.PinCode = newPinCode;
             }
+            else
+            {
+                new Tip46("PINの変更に失敗しました。") { Owner = this }.ShowDialog();
+            }
             // The PIN state is read back 500 ms after the change request, then stored in
             // SimPinStatus before the dialog closes.
             await Task.Run(() => Thread.Sleep(500));

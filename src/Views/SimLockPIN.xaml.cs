@@ -51,6 +51,17 @@ namespace _4gCellularControl.Views
                 tipPage.ShowDialog();
                 this.Close();
             }
+            else if (CommonStatus.SimPinStatus == Constants.SeriErrorSimPukLocked)
+            {
+                // The last try is used up, so the PUK is asked for instead of the PIN.
+                MainView_reduce.Log("Simlock解锁失败");
+                UnlockPUK unlockPukPage = new UnlockPUK
+                {
+                    Owner = this.Owner
+                };
+                this.Close();
+                unlockPukPage.Show();
+            }
             else
             {
                 MainView_reduce.Log("Simlock解锁失败");
