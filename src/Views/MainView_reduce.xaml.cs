@@ -134,21 +134,7 @@ namespace _4gCellularControl.Views
                 // The serial port is closed and reopened after a 4G connect, and the PIN
                 // is entered again on the new handle when it was accepted before.
                 NativeMethods.Connect4g(CommonStatus.H4gModuleHandle);
-                NativeMethods.SaveConfig(CommonStatus.H4gModuleHandle);
-                NativeMethods.Close4gSerial(CommonStatus.H4gModuleHandle);
-
-                // An invalid handle takes the old one's place before it is closed, so the timer
-                // tick sees IsInvalid and shows the waiting state instead of querying a dead port.
-                // SetHandleAsInvalid keeps Close from freeing the port that Close4gSerial closed.
-                System.Runtime.InteropServices.SafeHandle closedHandle = CommonStatus.H4gModuleHandle;
-                CommonStatus.H4gModuleHandle = new SafeFileHandle(new IntPtr(-1), false);
-                closedHandle.SetHandleAsInvalid();
-                closedHandle.Close();
-
-                // The 5 second wait gives the module time to enumerate again on USB before
-                // it is reopened by device ID.
-                Thread.Sleep(5000);
-                CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
+                ReopenModule();
                 if (pinAccepted)
                 {
                     NativeMethods.EnterPIN(CommonStatus.H4gModuleHandle, CommonStatus.PinCode);
@@ -180,12 +166,27 @@ namespace _4gCellularControl.Views
         internal static void DisconnectModule()
         {
             NativeMethods.Disconnect(CommonStatus.H4gModuleHandle);
+            ReopenModule();
+        }
+        /// <summary>
+        /// Saves the settings, closes the serial port and opens the module again, after connect
+        /// and after disconnect.
+        /// </summary>
+        private static void ReopenModule()
+        {
             NativeMethods.SaveConfig(CommonStatus.H4gModuleHandle);
             NativeMethods.Close4gSerial(CommonStatus.H4gModuleHandle);
+
+            // An invalid handle takes the old one's place before it is closed, so the timer
+            // tick sees IsInvalid and shows the waiting state instead of querying a dead port.
+            // SetHandleAsInvalid keeps Close from freeing the port that Close4gSerial closed.
             System.Runtime.InteropServices.SafeHandle closedHandle = CommonStatus.H4gModuleHandle;
             CommonStatus.H4gModuleHandle = new SafeFileHandle(new IntPtr(-1), false);
             closedHandle.SetHandleAsInvalid();
             closedHandle.Close();
+
+            // The 5 second wait gives the module time to enumerate again on USB before
+            // it is reopened by device ID.
             Thread.Sleep(5000);
             CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
         }
