@@ -36,7 +36,7 @@ namespace _4gCellularControl.Views
             }
             else
             {
-                new Tip46("PINの変更に失敗しました。") { Owner = this }.ShowDialog();
+                new TipPage("PINの変更に失敗しました。") { Owner = this }.ShowDialog();
             }
             // The PIN state is read back 500 ms after the change request, then stored in
             // SimPinStatus before the dialog closes.

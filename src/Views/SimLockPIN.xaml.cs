@@ -44,11 +44,7 @@ namespace _4gCellularControl.Views
                 // PinFlag is set only after a successful unlock.
                 CommonStatus.PinFlag = true;
                 CommonStatus.PinCode = pinCode;
-                Tip46 tipPage = new Tip46("解锁成功 !")
-                {
-                    Owner = this
-                };
-                tipPage.ShowDialog();
+                new TipPage("解锁成功 !") { Owner = this }.ShowDialog();
                 this.Close();
             }
             else if (CommonStatus.SimPinStatus == Constants.SeriErrorSimPukLocked)

@@ -6,9 +6,9 @@ namespace _4gCellularControl.Views
     /// <summary>
     /// Shows a message with an OK button that closes it.
     /// </summary>
-    public partial class Tip46 : Window
+    public partial class TipPage : Window
     {
-        public Tip46(string message)
+        public TipPage(string message)
         {
             InitializeComponent();
             Message.Text = message;
