@@ -50,10 +50,10 @@ namespace _4gCellularControl
                 System.Windows.MessageBox.Show(_4gCellularControl.Properties.Resources.ErrorCommandLine,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
                 parseResult=ExitInvalidParam;
             }else{
-                StringBuilder sb=new StringBuilder(260);
+                StringBuilder sb=new StringBuilder(CellularCtrl.Constants.Max_Path);
                 // The module is checked before any option is read, so even /FACTORYRESET stops
                 // here when the module is missing.
-                if(!CellularCtrl.NativeMethods.Find4gPort("USB\\VID_1546&PID_1146",sb)){
+                if(!CellularCtrl.NativeMethods.Find4gPort(CellularCtrl.Constants.HardwareId,sb)){
                     MessageBox.Show(_4gCellularControl.Properties.Resources.ModuleNotFound,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
                     parseResult=ExitModuleNotFound;
                 }else {
@@ -66,7 +66,7 @@ namespace _4gCellularControl
                         {
                             if(System.Windows.MessageBoxResult.OK==System.Windows.MessageBox.Show(_4gCellularControl.Properties.Resources.FactoryResetExecute,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OKCancel,System.Windows.MessageBoxImage.Exclamation)){
                                 CellularCtrl.NativeMethods.SetLogFileName(FactoryResetLogName);
-                                Common.CommonStatus.H4gModuleHandle=CellularCtrl.NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
+                                Common.CommonStatus.H4gModuleHandle=CellularCtrl.NativeMethods.ConnectTo4gModule(CellularCtrl.Constants.HardwareId);
                                 if(Common.CommonStatus.H4gModuleHandle.IsInvalid){
                                     MessageBox.Show(_4gCellularControl.Properties.Resources.ModuleInitFailed,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
                                 }else{

@@ -106,16 +106,16 @@ namespace _4gCellularControl.Views
         {
             await Task.Run(() => this.Dispatcher.Invoke(new Action(() =>
             {
-                // SimPinStatus 0 or 128 allows connecting. 256 or 512 forces connect off with the
-                // lock on. Any other value leaves both switches unknown and disabled.
-                if (CommonStatus.SimPinStatus == 0 || CommonStatus.SimPinStatus == 128)
+                // A ready or unlocked SIM allows connecting. A PIN or PUK request forces connect off
+                // with the lock on. Any other value leaves both switches unknown and disabled.
+                if (CommonStatus.SimPinStatus == Constants.SeriErrorOk || CommonStatus.SimPinStatus == Constants.SeriErrorSimUnlocked)
                 {
-                    if (CommonStatus.ConnectStatus == 16384)
+                    if (CommonStatus.ConnectStatus == Constants.SeriErrorConnected)
                     {
                         SetConnectSwitch(true);
                         ChangePin.IsEnabled = false;
                     }
-                    else if (CommonStatus.ConnectStatus == 8192)
+                    else if (CommonStatus.ConnectStatus == Constants.SeriErrorNotConnected)
                     {
                         SetConnectSwitch(false);
                         ChangePin.IsEnabled = false;
@@ -135,10 +135,10 @@ namespace _4gCellularControl.Views
                         }
                         ChangePin.IsEnabled = false;
                     }
-                    // This runs after the connection branch, so for SimPinStatus 128 ChangePin
+                    // This runs after the connection branch, so for an unlocked SIM ChangePin
                     // ends up enabled whatever the connection state is. It is enabled only in that
                     // case.
-                    if (CommonStatus.SimPinStatus == 128)
+                    if (CommonStatus.SimPinStatus == Constants.SeriErrorSimUnlocked)
                     {
                         SetLockSwitch(true);
                         ChangePin.IsEnabled = true;
@@ -149,7 +149,7 @@ namespace _4gCellularControl.Views
                         ChangePin.IsEnabled = false;
                     }
                 }
-                else if(CommonStatus.SimPinStatus == 256 || CommonStatus.SimPinStatus == 512)
+                else if(CommonStatus.SimPinStatus == Constants.SeriErrorSimPinLocked || CommonStatus.SimPinStatus == Constants.SeriErrorSimPukLocked)
                 {
                     SetConnectSwitch(false);
                     SetLockSwitch(true);
@@ -171,8 +171,7 @@ namespace _4gCellularControl.Views
                 bool operationTriggered = CommonStatus.OperationTriggered;
                 CommonStatus.OperationTriggered = false;
                 SetConnectSwitch(false);
-                // 99 selects the no-signal image.
-                UpdateSignalLevel(99);
+                UpdateSignalLevel(Constants.SignalNotConnected);
                 CommonStatus.OperationTriggered = operationTriggered;
             })));
         }
@@ -195,7 +194,7 @@ namespace _4gCellularControl.Views
                 ChangePin.IsEnabled = false;
                 SetConnectSwitch(null);
                 SetLockSwitch(null);
-                UpdateSignalLevel(-1);
+                UpdateSignalLevel(Constants.SignalWait);
             })));
         }
 
@@ -205,8 +204,8 @@ namespace _4gCellularControl.Views
             {
                 CommonStatus.OperationTriggered = false;
                 // The stored quality is reset as well, so later readers of SignalQuality also see
-                // the no-signal value 99.
-                CommonStatus.SignalQuality = 99;
+                // the no-signal value.
+                CommonStatus.SignalQuality = Constants.SignalNotConnected;
                 UpdateSignalLevel(CommonStatus.SignalQuality);
                 SetConnectSwitch(false);
                 CommonStatus.OperationTriggered = true;
@@ -280,30 +279,30 @@ namespace _4gCellularControl.Views
             {
                 switch (Level)
                 {
-                    case -1:
-                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"../Resources/Images/Levelw.png", UriKind.Relative));
+                    case Constants.SignalWait:
+                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.SignalLevel_Wait, UriKind.Relative));
                         break;
                     case 7:    // Signal Level 4
                     case 6:
-                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"../Resources/Images/Level4.png", UriKind.Relative));
+                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.SignalLevel_4, UriKind.Relative));
                         break;
                     case 5:    // Signal Level 3
                     case 4:
-                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"../Resources/Images/Level3.png", UriKind.Relative));
+                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.SignalLevel_3, UriKind.Relative));
                         break;
                     case 3:    // Signal Level 2
                     case 2:
-                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"../Resources/Images/Level2.png", UriKind.Relative));
+                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.SignalLevel_2, UriKind.Relative));
                         break;
                     case 1:    // Signal Level 1
-                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"../Resources/Images/Level1.png", UriKind.Relative));
+                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.SignalLevel_1, UriKind.Relative));
                         break;
-                    case 99:    // No radio signal
-                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"../Resources/Images/Levelx.png", UriKind.Relative));
+                    case Constants.SignalNotConnected:    // No radio signal
+                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.SignalLevel_NotConnect, UriKind.Relative));
                         break;
                     case 0:     // Signal Level 0
                     default:
-                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"../Resources/Images/Level0.png", UriKind.Relative));
+                        SignalLevel.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Constants.SignalLevel_0, UriKind.Relative));
                         break;
                 }
             })));
@@ -440,7 +439,7 @@ namespace _4gCellularControl.Views
                 CommonStatus.Password = Password.Password;
                 CommonStatus.AuthType = Authtype.SelectedIndex;
                 CommonStatus.NetworkType = Networktype.SelectedIndex;
-                int Quality = 99;
+                int Quality = Constants.SignalNotConnected;
                 int result = Constants.SeriErrorOk;
                 await Task.Run(() =>
                 {

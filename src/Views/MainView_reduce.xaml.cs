@@ -80,7 +80,7 @@ namespace _4gCellularControl.Views
         {
             // CommonStatus initialization
             CommonStatus.OperationTriggered = false;
-            CommonStatus.SignalQuality = 99;
+            CommonStatus.SignalQuality = Constants.SignalNotConnected;
             UpdateSignalLevel(CommonStatus.SignalQuality);
             SetConnectSwitch(false);
             ConnectCheckBox.IsEnabled = true;
@@ -188,7 +188,7 @@ namespace _4gCellularControl.Views
             // The 5 second wait gives the module time to enumerate again on USB before
             // it is reopened by device ID.
             Thread.Sleep(5000);
-            CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
+            CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule(Constants.HardwareId);
         }
 
         // Manage Unexpected USB Disconnection
@@ -214,7 +214,7 @@ namespace _4gCellularControl.Views
                 this.Dispatcher.Invoke(() =>
                 {
                     CommonStatus.OperationTriggered = false;
-                    CommonStatus.SignalQuality = 99;
+                    CommonStatus.SignalQuality = Constants.SignalNotConnected;
                     UpdateSignalLevel(CommonStatus.SignalQuality);
                     SetConnectSwitch(false);
                     ConnectCheckBox.IsEnabled = true;
@@ -233,7 +233,7 @@ namespace _4gCellularControl.Views
                 {
                     ConnectCheckBox.IsEnabled = false;
                     SetConnectSwitch(null);
-                    UpdateSignalLevel(-1);
+                    UpdateSignalLevel(Constants.SignalWait);
                 }
                 );
             });
@@ -242,7 +242,7 @@ namespace _4gCellularControl.Views
             {
                 CommonStatus.SemaphoreSerial.Wait();
 
-                CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule("USB\\VID_1546&PID_1146");
+                CommonStatus.H4gModuleHandle = NativeMethods.ConnectTo4gModule(Constants.HardwareId);
                 CommonStatus.SemaphoreSerial.Release();
             });
 
@@ -317,8 +317,8 @@ namespace _4gCellularControl.Views
                 this.UpdateConnectionSwitchStatus();
             }
 
-            // 99 is the "no signal" value, so it stands if CheckReady leaves Quality unchanged.
-            int Quality = 99;
+            // The no-signal value stands if CheckReady leaves Quality unchanged.
+            int Quality = Constants.SignalNotConnected;
             StringBuilder operatorName = new StringBuilder(64);
             StringBuilder apnName = new StringBuilder(64);
             await System.Threading.Tasks.Task.Run(() =>
@@ -346,20 +346,20 @@ namespace _4gCellularControl.Views
                     // the indeterminate state.
                     if (CommonStatus.SimPinStatus == Constants.SeriErrorOk || CommonStatus.SimPinStatus == Constants.SeriErrorSimUnlocked)
                     {
-                        // 16384 from CheckReady maps to connected. 8192 is handled as an
-                        // unexpected USB disconnection, and any other value clears the signal and
-                        // the switch.
-                        if (CommonStatus.ConnectStatus == 16384)
+                        // SeriErrorConnected from CheckReady maps to connected. SeriErrorNotConnected
+                        // is handled as an unexpected USB disconnection, and any other value clears
+                        // the signal and the switch.
+                        if (CommonStatus.ConnectStatus == Constants.SeriErrorConnected)
                         {
                             SetConnectSwitch(true);
                         }
-                        else if (CommonStatus.ConnectStatus == 8192)
+                        else if (CommonStatus.ConnectStatus == Constants.SeriErrorNotConnected)
                         {
                             DispDisconnect();
                         }
                         else
                         {
-                            CommonStatus.SignalQuality = 99;
+                            CommonStatus.SignalQuality = Constants.SignalNotConnected;
                             UpdateSignalLevel(CommonStatus.SignalQuality);
                             SetConnectSwitch(null);
                         }
@@ -393,7 +393,7 @@ namespace _4gCellularControl.Views
         /// </summary>
         internal static async System.Threading.Tasks.Task ReadModuleStatus(StringBuilder operatorName, StringBuilder apnName)
         {
-            int Quality = 99;
+            int Quality = Constants.SignalNotConnected;
             int pinRemainingTimes = 0, pukRemainingTimes = 0;
             // The two queries take the semaphore separately, so other serial users can run between
             // the link check and the SIM check.
@@ -429,38 +429,38 @@ namespace _4gCellularControl.Views
                 {
                     switch (Level)
                     {
-                        case 99:
+                        case Constants.SignalNotConnected:
                             // The relative URIs are resolved against the application base, one
                             // folder above Views.
-                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Levelx.png", UriKind.Relative));
+                            SignalLevel.Source = new BitmapImage(new Uri(Constants.SignalLevel_NotConnect, UriKind.Relative));
                             break;
-                        case -1:
-                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Levelw.png", UriKind.Relative));
+                        case Constants.SignalWait:
+                            SignalLevel.Source = new BitmapImage(new Uri(Constants.SignalLevel_Wait, UriKind.Relative));
                             break;
 
                         case 6:
                         case 7:
-                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Level4.png", UriKind.Relative));
+                            SignalLevel.Source = new BitmapImage(new Uri(Constants.SignalLevel_4, UriKind.Relative));
                             break;
 
                         case 4:
                         case 5:
-                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Level3.png", UriKind.Relative));
+                            SignalLevel.Source = new BitmapImage(new Uri(Constants.SignalLevel_3, UriKind.Relative));
                             break;
 
                         case 2:
                         case 3:
-                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Level2.png", UriKind.Relative));
+                            SignalLevel.Source = new BitmapImage(new Uri(Constants.SignalLevel_2, UriKind.Relative));
                             break;
 
                         case 1:
-                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Level1.png", UriKind.Relative));
+                            SignalLevel.Source = new BitmapImage(new Uri(Constants.SignalLevel_1, UriKind.Relative));
                             break;
 
 
                         case 0:
                         default:
-                            SignalLevel.Source = new BitmapImage(new Uri(@"../Resources/Images/Level0.png", UriKind.Relative));
+                            SignalLevel.Source = new BitmapImage(new Uri(Constants.SignalLevel_0, UriKind.Relative));
                             break;
                     }
                 });
