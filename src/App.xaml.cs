@@ -31,7 +31,7 @@ namespace _4gCellularControl
             new Common.CommonStatus();
         }
         private void Startup_Event(object sender, StartupEventArgs e){
-            int loop = e.Args.Length;
+            int argumentCount = e.Args.Length;
             int parseResult = ExitNormal;
             // A zero timeout returns at once. If another copy holds the mutex, this one is closed
             // and set to null so Application_Exit does not release a mutex it never owned;
@@ -45,7 +45,7 @@ namespace _4gCellularControl
             }
             // More than two arguments is rejected. No arguments means a normal start with no log
             // file set.
-            if(loop>2)
+            if(argumentCount>2)
             {
                 System.Windows.MessageBox.Show(_4gCellularControl.Properties.Resources.ErrorCommandLine,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
                 parseResult=ExitInvalidParam;
@@ -57,7 +57,7 @@ namespace _4gCellularControl
                     MessageBox.Show(_4gCellularControl.Properties.Resources.ModuleNotFound,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
                     parseResult=ExitModuleNotFound;
                 }else {
-                    if(loop==1){
+                    if(argumentCount==1){
                         // ToUpper makes option matching case-insensitive, so "/log" also works.
                         if(e.Args[0].ToUpper().Equals(EnableLogParam))
                         {
@@ -81,7 +81,7 @@ namespace _4gCellularControl
                             MessageBox.Show(_4gCellularControl.Properties.Resources.ErrorCommandLine,_4gCellularControl.Properties.Resources.Title,System.Windows.MessageBoxButton.OK,System.Windows.MessageBoxImage.Error);
                             parseResult=ExitInvalidParam;
                         }
-                    }else if(loop==2){
+                    }else if(argumentCount==2){
                         // Only /LOG takes a second argument, and that argument is used as the log
                         // name as given.
                         if(e.Args[0].ToUpper().Equals(EnableLogParam))
