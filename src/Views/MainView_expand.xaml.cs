@@ -20,7 +20,6 @@ namespace _4gCellularControl.Views
     public partial class MainView_expand : Window
     {
         DispatcherTimer timerExpand;
-        private int timerCounter = 0;
 
         public MainView_expand()
         {

@@ -14,7 +14,6 @@ namespace _4gCellularControl.Views
     public partial class MainView_reduce : Window
     {
         Window MainViewExpand;
-        int timerCounter = 0;
         DispatcherTimer timerReduce;
         public MainView_reduce()
         {
@@ -24,7 +23,7 @@ namespace _4gCellularControl.Views
             {
                 Interval = TimeSpan.FromSeconds(1)
             };
-            timerReduce.Tick += new EventHandler(TimerReduce_Tick);
+            timerReduce.Tick += TimerReduce_Tick;
 
             MainViewExpand = new MainView_expand();
         }
