@@ -1,3 +1,6 @@
+using _4gCellularControl.CellularCtrl;
+using _4gCellularControl.Common;
+
 namespace _4gCellularControl.Views
 {
     public partial class UnlockPUK : System.Windows.Window
@@ -20,17 +23,17 @@ namespace _4gCellularControl.Views
 
             await System.Threading.Tasks.Task.Run(() =>
             {
-                iRet = _4gCellularControl.CellularCtrl.NativeMethods.EnterPUK(_4gCellularControl.Common.CommonStatus.H4gModuleHandle, pukCode, newPinCode);
+                iRet = NativeMethods.EnterPUK(CommonStatus.H4gModuleHandle, pukCode, newPinCode);
             });
 
-            if (iRet == _4gCellularControl.CellularCtrl.Constants.SeriErrorOk)
+            if (iRet == Constants.SeriErrorOk)
             {
-                _4gCellularControl.Common.CommonStatus.PinCode = newPinCode;
+                CommonStatus.PinCode = newPinCode;
             }
 
             await System.Threading.Tasks.Task.Run(() =>
             {
-                _4gCellularControl.Common.CommonStatus.SimPinStatus = _4gCellularControl.CellularCtrl.NativeMethods.GetSimPinState(_4gCellularControl.Common.CommonStatus.H4gModuleHandle, ref pinRemainingTimes, ref pukRemainingTimes);
+                CommonStatus.SimPinStatus = NativeMethods.GetSimPinState(CommonStatus.H4gModuleHandle, ref pinRemainingTimes, ref pukRemainingTimes);
             });
 
             await System.Threading.Tasks.Task.Run(() => System.Threading.Thread.Sleep(500));
@@ -48,7 +51,7 @@ namespace _4gCellularControl.Views
         private void Window_ContentRendered(object sender, System.EventArgs e)
         {
             // Shows the cached count as of when the window rendered.
-            PukRemain.Text = _4gCellularControl.Common.CommonStatus.PukRemainingTimes.ToString();
+            PukRemain.Text = CommonStatus.PukRemainingTimes.ToString();
         }
     }
 }
